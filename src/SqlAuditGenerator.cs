@@ -7,11 +7,6 @@ using System.Collections.Generic;
 		
 namespace SqlAudit
 {
-	/// <summary>
-	/// Reports progress as the current item count out of the total.
-	/// </summary>
-	public delegate void ProgressChangeDelegate(int progress, int total);
-
 	public class SqlAuditGenerator
 	{
 		/// <summary>
@@ -716,7 +711,7 @@ GO
 				// and the settings ask for all source indexes, or only the primary key and this
 				// one is it.
 				if (index.IndexGeneration == IndexGenerateAction.CreateIndex || 
-					((index.IndexGeneration == IndexGenerateAction.SameAsMainTable) && (auditSettings.IndexesAction == IndexesAction.SameIndexesAsSourceTable ||
+					((index.IndexGeneration == IndexGenerateAction.Inherited) && (auditSettings.IndexesAction == IndexesAction.SameIndexesAsSourceTable ||
 					(auditSettings.IndexesAction == IndexesAction.IndexesForSourcePrimaryKey && index.IsPrimaryKey == true))))
 				{
 					List<string> columns = new List<string>();
