@@ -77,9 +77,10 @@ namespace SqlAudit {
         public CustomAuditColumn(string columnName, CustomColumnDataType dataType, int columnSize, int numericPrecision, int numericScale, string expression, string defaultExpression) {
             this.columnName = columnName;
 
-            // Size is kept only for sized text and binary types; any other type stores -1, meaning
-            // no size.
-            if ((dataType == CustomColumnDataType.Char) ||
+            // Size is kept only for Binary, Char, NChar, NVarChar, VarBinary and VarChar; any other
+            // type stores -1, meaning no size.
+            if ((dataType == CustomColumnDataType.Binary) ||
+                (dataType == CustomColumnDataType.Char) ||
                 (dataType == CustomColumnDataType.NChar) ||
                 (dataType == CustomColumnDataType.NVarChar) ||
                 (dataType == CustomColumnDataType.VarBinary) ||
@@ -128,9 +129,10 @@ namespace SqlAudit {
                 SqlAudit.SqlAuditENS.Signal(this, "DataType");
                 dataType = value;
 
-                // Xml counts as sized here but not in the constructor. A Xml column made through
+                // The sized types of the constructor, and Xml as well. A Xml column made through
                 // the constructor has size -1, but setting DataType to Xml gives it 50.
-                if ((dataType == CustomColumnDataType.Char) ||
+                if ((dataType == CustomColumnDataType.Binary) ||
+                    (dataType == CustomColumnDataType.Char) ||
                     (dataType == CustomColumnDataType.NChar) ||
                     (dataType == CustomColumnDataType.NVarChar) ||
                     (dataType == CustomColumnDataType.VarBinary) ||
