@@ -86,8 +86,20 @@ namespace SqlAudit.Tests
                 new CustomAuditColumn("[Reason]", CustomColumnDataType.NVarChar, 100, string.Empty, "N'none'"),
                 new CustomAuditColumn("[Stamp]", CustomColumnDataType.Binary, 16, "CAST(1 AS binary(16))"));
 
-            string script = new SqlAuditGenerator(settings).GenerateDDLScriptForAuditTables(tables);
+            List<string> heard = new List<string>();
+            PropertyChangedSignal listener = (sender, name) => heard.Add(name);
+            SqlAuditENS.PropertyChanged += listener;
+            string script;
+            try
+            {
+                script = new SqlAuditGenerator(settings).GenerateDDLScriptForAuditTables(tables);
+            }
+            finally
+            {
+                SqlAuditENS.PropertyChanged -= listener;
+            }
 
+            Assert.Empty(heard);
             string transactions = Between(script, "CREATE TABLE [dbo].[Transactions_Audit]", "GO");
             Assert.Contains("[Audit_UserName] nvarchar(256)", transactions);
             Assert.Contains("[Audit_AuditDateTime] DateTime", transactions);
@@ -205,7 +217,19 @@ namespace SqlAudit.Tests
             ApplicationException twice = Assert.Throws<ApplicationException>(() => generator.GenerateDDLScriptForAuditTables(Tables(both)));
             Assert.Contains("[dbo].[Orders]", twice.Message);
 
+            List<string> heard = new List<string>();
+            PropertyChangedSignal listener = (sender, name) => heard.Add(name);
+            SqlAuditENS.PropertyChanged += listener;
             SqlAuditSettings settings = new SqlAuditSettings();
+            try
+            {
+                settings.AuditTablesSuffix = "_Log";
+            }
+            finally
+            {
+                SqlAuditENS.PropertyChanged -= listener;
+            }
+            Assert.Equal(new[] { "AuditTableSuffix" }, heard);
             Assert.ThrowsAny<ArgumentException>(() => settings.ConnectionString = "Data Source");
             Assert.Equal(string.Empty, settings.ConnectionString);
         }
