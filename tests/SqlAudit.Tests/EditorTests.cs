@@ -62,18 +62,8 @@ namespace SqlAudit.Tests
             ExcludedColumnCollectionTypeEditor editor = new ExcludedColumnCollectionTypeEditor();
             ExcludedColumnCollection excluded = new TableInfo("dbo", "Orders").ExcludedColumns;
             excluded.Add("Note");
-            List<string> heard = new List<string>();
-            PropertyChangedSignal listener = (sender, name) => heard.Add(name);
-            SqlAuditENS.PropertyChanged += listener;
-            object edited;
-            try
-            {
-                edited = editor.EditValue(null, new TypingEditorService("Note\nPhoto", DialogResult.OK), excluded);
-            }
-            finally
-            {
-                SqlAuditENS.PropertyChanged -= listener;
-            }
+            object edited = null;
+            List<string> heard = SettingsAndCollectionTests.NoticesDuring(() => edited = editor.EditValue(null, new TypingEditorService("Note\nPhoto", DialogResult.OK), excluded));
 
             Assert.Equal(new[] { "Note", "Photo" }, ((ExcludedColumnCollection)edited).Cast<string>());
             Assert.Equal(2, heard.Count(name => name == "ExcludedColumn"));

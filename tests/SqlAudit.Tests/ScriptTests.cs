@@ -86,20 +86,8 @@ namespace SqlAudit.Tests
                 new CustomAuditColumn("[Reason]", CustomColumnDataType.NVarChar, 100, string.Empty, "N'none'"),
                 new CustomAuditColumn("[Stamp]", CustomColumnDataType.Binary, 16, "CAST(1 AS binary(16))"));
 
-            List<string> heard = new List<string>();
-            PropertyChangedSignal listener = (sender, name) => heard.Add(name);
-            SqlAuditENS.PropertyChanged += listener;
-            string script;
-            try
-            {
-                script = new SqlAuditGenerator(settings).GenerateDDLScriptForAuditTables(tables);
-            }
-            finally
-            {
-                SqlAuditENS.PropertyChanged -= listener;
-            }
-
-            Assert.Empty(heard);
+            string script = null;
+            Assert.Empty(SettingsAndCollectionTests.NoticesDuring(() => script = new SqlAuditGenerator(settings).GenerateDDLScriptForAuditTables(tables)));
             string transactions = Between(script, "CREATE TABLE [dbo].[Transactions_Audit]", "GO");
             Assert.Contains("[Audit_UserName] nvarchar(256)", transactions);
             Assert.Contains("[Audit_AuditDateTime] DateTime", transactions);
@@ -217,19 +205,8 @@ namespace SqlAudit.Tests
             ApplicationException twice = Assert.Throws<ApplicationException>(() => generator.GenerateDDLScriptForAuditTables(Tables(both)));
             Assert.Contains("[dbo].[Orders]", twice.Message);
 
-            List<string> heard = new List<string>();
-            PropertyChangedSignal listener = (sender, name) => heard.Add(name);
-            SqlAuditENS.PropertyChanged += listener;
             SqlAuditSettings settings = new SqlAuditSettings();
-            try
-            {
-                settings.AuditTablesSuffix = "_Log";
-            }
-            finally
-            {
-                SqlAuditENS.PropertyChanged -= listener;
-            }
-            Assert.Equal(new[] { "AuditTableSuffix" }, heard);
+            Assert.Equal(new[] { "AuditTableSuffix" }, SettingsAndCollectionTests.NoticesDuring(() => settings.AuditTablesSuffix = "_Log"));
             Assert.ThrowsAny<ArgumentException>(() => settings.ConnectionString = "Data Source");
             Assert.Equal(string.Empty, settings.ConnectionString);
         }

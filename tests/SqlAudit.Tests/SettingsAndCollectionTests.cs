@@ -100,21 +100,31 @@ namespace SqlAudit.Tests
             Assert.Contains("[dbo].[Orders]", ex.Message);
         }
 
-        [Fact]
-        public void PropertyChangedTellsOfSettingsAndExcludedColumnEdits()
+        /// <summary>The names SqlAuditENS.PropertyChanged tells a listener of while the action runs.</summary>
+        internal static List<string> NoticesDuring(Action action)
         {
             List<string> heard = new List<string>();
             PropertyChangedSignal listener = (sender, name) => heard.Add(name);
             SqlAuditENS.PropertyChanged += listener;
             try
             {
-                new SqlAuditSettings().AuditTablesSuffix = "_Log";
-                new ExcludedColumnCollection().Add("Note");
+                action();
             }
             finally
             {
                 SqlAuditENS.PropertyChanged -= listener;
             }
+            return heard;
+        }
+
+        [Fact]
+        public void PropertyChangedTellsOfSettingsAndExcludedColumnEdits()
+        {
+            List<string> heard = NoticesDuring(() =>
+            {
+                new SqlAuditSettings().AuditTablesSuffix = "_Log";
+                new ExcludedColumnCollection().Add("Note");
+            });
 
             Assert.Contains("AuditTableSuffix", heard);
             Assert.Contains("ExcludedColumn", heard);
