@@ -26,6 +26,7 @@ namespace SqlAudit.Design
 
             this.columnsTextBox = new TextBox();
             this.columnsTextBox.Multiline = true;
+            this.columnsTextBox.AcceptsReturn = true;
             this.columnsTextBox.ScrollBars = ScrollBars.Vertical;
             this.columnsTextBox.Dock = DockStyle.Fill;
             this.columnsTextBox.Lines = lines.ToArray();
