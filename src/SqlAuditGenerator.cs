@@ -291,9 +291,9 @@ namespace SqlAudit
 						// share the type list with the plain variables by index, so both lists
 						// must be appended in step.
 						deleteValuesCursor.Add(transformToParameter("@", (string)dr["ColumnName"]+"_OLD", true));
-						ifParameterNotEqualToOldParameter.Add(
-							transformToParameter("@", (string)dr["ColumnName"], true)+"="+
-							transformToParameter("@", (string)dr["ColumnName"]+"_OLD", true));
+						ifParameterNotEqualToOldParameter.Add(string.Format("({0}={1} OR ({0} IS NULL AND {1} IS NULL))",
+							transformToParameter("@", (string)dr["ColumnName"], true),
+							transformToParameter("@", (string)dr["ColumnName"]+"_OLD", true)));
 
 						string columnTypeCursor = columnType;
 						if (columnType == "decimal" || columnType == "numeric")
@@ -336,9 +336,9 @@ namespace SqlAudit
 				}
 			}
 
-			// Produces "IF @A=@A_OLD AND @B=@B_OLD SET @AREDIFFERENT = 0". The trigger wraps it in
-			// SET ANSI_NULLS OFF so that NULL compares equal to NULL and an unchanged NULL column
-			// does not count as a difference.
+			// Produces "IF (@A=@A_OLD OR (@A IS NULL AND @A_OLD IS NULL)) AND ... SET @AREDIFFERENT = 0",
+			// so an unchanged NULL column does not count as a difference. The SET ANSI_NULLS OFF
+			// around it has no effect inside a trigger, which keeps the setting it was created with.
 			string check = "IF "+string.Join(" AND ", ifParameterNotEqualToOldParameter.ToArray())+" SET @AREDIFFERENT = 0";
 
 			List<string> ifDifferentColumns = new List<string>();
@@ -696,7 +696,7 @@ GO
 				if (fieldCount < fields.Length)
 					sql = sql.Append(",\r\n");
 			}
-			sql = sql.AppendFormat("\r\n) ON {0}", auditSettings.TablesFileGroupName);
+			sql = sql.AppendFormat("\r\n) ON {0}", SqlAuditUtilities.EnclosedName(auditSettings.TablesFileGroupName));
 			sql = sql.Append("\r\nGO\r\n\r\n");
 
 			sql = sql.AppendFormat("ALTER TABLE {0}.{1} ADD\r\n\tCONSTRAINT {2} PRIMARY KEY CLUSTERED\r\n\t(\r\n\t\t{3} DESC\r\n\t) ON [PRIMARY]\r\nGO\r\n",

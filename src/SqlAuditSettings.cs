@@ -55,8 +55,8 @@ namespace SqlAudit
             this.auditTriggersSuffix = "_AuditTrigger";
             this.auditColumnsPrefix = "Audit_";
             this.scriptAction = ScriptAction.CreateAllAuditTablesTriggersAndViews;
-            // The brackets are part of the stored value, so the name is kept already quoted for
-            // SQL. A replacement value should follow the same form.
+            // The brackets are part of the stored value; a name set without them is enclosed
+            // when the script is written.
             this.tablesFileGroupName = "[PRIMARY]";
             this.indexesFileGroupName = "[PRIMARY]";
             this.transactionsAuditTableName = "Transactions_Audit"; // Table name for transaction logs
@@ -96,13 +96,11 @@ namespace SqlAudit
         {
             set
             {
-                // The signal is sent before the value is checked. A listener can therefore hear of
-                // a change that the next line rejects, and then the field keeps its old value.
-                SqlAuditENS.Signal(this, "ConnectionString");
                 // The builder is created only so that it parses the string. A malformed connection
-                // string throws here, before the field is assigned. A null value does not throw,
-                // so the field can still end up null.
+                // string throws here, before any signal is sent or the field is assigned. A null
+                // value does not throw, so the field can still end up null.
                 new SqlConnectionStringBuilder(value);
+                SqlAuditENS.Signal(this, "ConnectionString");
                 this.connectionString = value;
             }
             get

@@ -82,6 +82,7 @@ namespace SqlAudit.Tests
             SqlAuditSettings settings = Settings(ScriptAction.CreateAllAuditTablesTriggersAndViews);
             settings.AuditColumns = AuditColumns.UserName | AuditColumns.AuditDateTime;
             settings.TriggersActions = TriggerActions.Insert | TriggerActions.Delete;
+            settings.TablesFileGroupName = "PRIMARY";
             TableInfoCollection tables = Tables(
                 new CustomAuditColumn("[Reason]", CustomColumnDataType.NVarChar, 100, string.Empty, "N'none'"),
                 new CustomAuditColumn("[Stamp]", CustomColumnDataType.Binary, 16, "CAST(1 AS binary(16))"));
@@ -100,6 +101,7 @@ namespace SqlAudit.Tests
             Assert.DoesNotContain("[Notes]", auditTable);
             Assert.DoesNotContain("[Secret]", auditTable);
             Assert.DoesNotContain("[Doubled]", auditTable);
+            Assert.EndsWith("\r\n) ON [PRIMARY]\r\n", auditTable);
             Assert.Contains("CREATE INDEX [PK_Orders_Audit] ON [dbo].[Orders_Audit] (OrderId)", script);
             Assert.DoesNotContain("[IX_Total_Audit]", script);
             Assert.Contains("CREATE VIEW [dbo].[Orders_Audit_View]", script);
@@ -216,7 +218,7 @@ namespace SqlAudit.Tests
         {
             SqlAuditSettings settings = Settings(ScriptAction.CreateTriggersOnly);
             string differentOnly = new SqlAuditGenerator(settings).GenerateDDLScriptForAuditTables(Tables());
-            Assert.Contains("IF @ORDERID=@ORDERID_OLD AND @TOTAL=@TOTAL_OLD SET @AREDIFFERENT = 0", differentOnly);
+            Assert.Contains("IF (@ORDERID=@ORDERID_OLD OR (@ORDERID IS NULL AND @ORDERID_OLD IS NULL)) AND (@TOTAL=@TOTAL_OLD OR (@TOTAL IS NULL AND @TOTAL_OLD IS NULL)) SET @AREDIFFERENT = 0", differentOnly);
             Assert.DoesNotContain("IF NOT(UPDATE(", differentOnly);
 
             settings.FireUpdateTriggerForDifferentValuesOnly = false;
