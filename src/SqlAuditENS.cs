@@ -1,6 +1,5 @@
 namespace SqlAudit {
     using System;
-    using System.Collections.Generic;
 
     /// <summary>
     /// Begins the process of propogating property changed notification, 
@@ -13,19 +12,17 @@ namespace SqlAudit {
         /// </summary>
         static internal bool emitSignal = true;
 
-        static private PropertyChangedSignal PropertyChangedSignal = null;
+        static private PropertyChangedSignal propertyChanged = null;
 
         /// <summary>
         /// Signalling event
         /// </summary>
         public static event PropertyChangedSignal PropertyChanged {
             add {
-                // Delegate.Combine and Remove build a new multicast delegate each time rather than
-                // changing the old one in place.
-                PropertyChangedSignal = (PropertyChangedSignal)System.Delegate.Combine(PropertyChangedSignal, value);
+                propertyChanged += value;
             }
             remove {
-                PropertyChangedSignal = (PropertyChangedSignal)System.Delegate.Remove(PropertyChangedSignal, value);
+                propertyChanged -= value;
             }
         }
 
@@ -37,9 +34,9 @@ namespace SqlAudit {
         public static void Signal(object sender, string propertyName) {
             // Signal fires before the caller stores the new value, so a handler still sees the old
             // value.
-            if (PropertyChangedSignal != null) {
+            if (propertyChanged != null) {
                 if (emitSignal == true) {
-                    PropertyChangedSignal(sender, propertyName);
+                    propertyChanged(sender, propertyName);
                 }
             }
         }
