@@ -1,10 +1,5 @@
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Collections.Specialized;
-using System.Data.Sql;
-using System.Drawing.Design;
 using SqlAudit.Design;
-using SqlAudit;
 
 namespace SqlAudit
 {
