@@ -22,7 +22,7 @@ namespace SqlAudit
         /// <summary>
         /// Checks whether a SchemaTablePair is contained in the collection.
         /// </summary>
-        public bool ContainsKey(SchemaTablePair schemaTablePair)
+        public new bool ContainsKey(SchemaTablePair schemaTablePair)
         {
             // Matches schema and table names ignoring case, unlike the base dictionary's own key
             // equality. Each lookup walks every key, so it costs O(n).
@@ -39,13 +39,13 @@ namespace SqlAudit
         /// <summary>
         /// Checks whether a TableInfo is contained in the collection.
         /// </summary>
-        public bool ContainsValue(TableInfo tableInfo)
+        public new bool ContainsValue(TableInfo tableInfo)
         {
-            foreach (TableInfo s in this.Values)
+            foreach (TableInfo table in this.Values)
             {
                 // Compares by schema and table name only, ignoring case. Any other difference
                 // between TableInfo objects is not considered.
-                if (string.Compare(s.SchemaName, tableInfo.SchemaName, true) == 0 && string.Compare(s.TableName, tableInfo.TableName, true) == 0)
+                if (string.Compare(table.SchemaName, tableInfo.SchemaName, true) == 0 && string.Compare(table.TableName, tableInfo.TableName, true) == 0)
                 {
                     return true;
                 }
@@ -78,7 +78,7 @@ namespace SqlAudit
         /// <summary>
         /// Removes a table from the collection.
         /// </summary>
-        public void Remove(SchemaTablePair schemaTablePair)
+        public new void Remove(SchemaTablePair schemaTablePair)
         {
             foreach (SchemaTablePair k in this.Keys)
             {
