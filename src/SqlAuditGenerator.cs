@@ -201,10 +201,8 @@ namespace SqlAudit
 			StringBuilder sql = new StringBuilder();
 			string schemaName = tableInfo.SchemaName;
 			string tableName = tableInfo.TableName;
-			DataTable tableSchema = tableInfo.TableSchema;
 			string insertOrder = string.Empty;
 			string insertValues = string.Empty;
-			string declareVariables = string.Empty;
 			StringBuilder sqlInsertedFetch = new StringBuilder();
 			StringBuilder sqlUpdatedFetch = new StringBuilder();
 			StringBuilder sqlDeletedFetch = new StringBuilder();
@@ -215,7 +213,6 @@ namespace SqlAudit
 			// IsKey on the copy, so this flag is the only way to find them here.
 			foreach (DataRow dr in auditTableInfo.TableSchema.Rows)
 			{
-				string dataTypeName = (string)dr["DataTypeName"];
 				if (dr["OldIsKey"] != DBNull.Value && (bool)dr["OldIsKey"] == true)
 				{
 					primaryRows.Add(dr);
@@ -257,12 +254,7 @@ namespace SqlAudit
 ");
 
 			// INSERT TRIGGER
-			sqlInsertedFetch = new StringBuilder();
-			sqlUpdatedFetch = new StringBuilder();
-			sqlDeletedFetch = new StringBuilder();
-
 			List<string> columnNames = new List<string>();
-			List<string> excludedColumns = new List<string>();
 			List<string> insertValuesCursor = new List<string>();
 			List<string> columnTypesCursor = new List<string>();
 			List<string> deleteValuesCursor = new List<string>();
@@ -311,7 +303,7 @@ namespace SqlAudit
 							if (columnSize < 8000)
 								columnTypeCursor += string.Format("({0})", dr["ColumnSize"]);
 							else
-								columnTypeCursor += string.Format("(MAX)", dr["ColumnSize"]);
+								columnTypeCursor += "(MAX)";
 						}
 
 						columnTypesCursor.Add(columnTypeCursor);
@@ -370,7 +362,6 @@ namespace SqlAudit
 
 			insertOrder = string.Join(",", columnNames.ToArray());
 			insertValues = string.Join(", ", insertValuesCursor.ToArray());
-			declareVariables = string.Join("\r\n", columnTypesCursor.ToArray());
 
 			sqlInsertedFetch.AppendFormat(@"                DECLARE cur_inserted CURSOR LOCAL FAST_FORWARD FOR
                 SELECT {2} FROM {3}
@@ -965,9 +956,7 @@ GO
 				sql = sql.AppendFormat(
 					@"/* ******************************************************************
    END OF SQL AUDIT SCRIPT - http://sqlaudit.example
-   ****************************************************************** */",
-					cnsb.InitialCatalog,
-					DateTime.Now.ToString());
+   ****************************************************************** */");
 
 				sql = sql.Append("\r\n");
 
