@@ -157,19 +157,19 @@ namespace SqlAudit
 			string resName = "";
 			if (string.IsNullOrEmpty(name))
 				return string.Empty;
-			char[] ch1 = name.ToCharArray();
-			for (int i = 0; i < ch1.Length; i++)
+			char[] chars = name.ToCharArray();
+			for (int i = 0; i < chars.Length; i++)
 			{
 				// Every character other than a letter, digit or underscore becomes "_", except "["
 				// which is dropped. Example: "Order Date" with prefix "@" and toupper gives
 				// "@ORDER_DATE".
-				if (!(char.IsLetterOrDigit(ch1[i]) || (ch1[i] == '_')))
+				if (!(char.IsLetterOrDigit(chars[i]) || (chars[i] == '_')))
 				{
-					if (ch1[i] != '[')
+					if (chars[i] != '[')
 						resName += "_";
 				}
 				else
-					resName += ch1[i].ToString();
+					resName += chars[i].ToString();
 			}
 
 			if (toupper)
@@ -178,7 +178,7 @@ namespace SqlAudit
 			// The first character is tested after prefixing with "_" when needed, so a name
 			// starting with a digit or underscore gets a leading "_"; an all-bracket name leaves
 			// resName empty and this indexing throws.
-			if (!char.IsLetter(resName.ToCharArray()[0]))
+			if (!char.IsLetter(resName[0]))
 				resName = "_" + resName;
 
 			resName = prefix + resName;
